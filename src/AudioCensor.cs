@@ -458,7 +458,7 @@ public class AudioCensor : MonoBehaviour
                 {
                     if (i > 0)
                     {
-                        if (i + 1 < textToSet.text.Length - 1)
+                        if (i + 1 < textToSet.text.Length)
                         {
                             censoredText = censoredText.Substring(0, i) + " " + censoredText.Substring(i + 1);
                         }
@@ -469,7 +469,7 @@ public class AudioCensor : MonoBehaviour
                     }
                     else
                     {
-                        if (i + 1 < textToSet.text.Length - 1)
+                        if (i + 1 < textToSet.text.Length)
                         {
                             censoredText = " " + censoredText.Substring(i + 1);
                         }

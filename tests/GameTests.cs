@@ -86,6 +86,15 @@ public class GameTests
     }
 
     [Fact]
+    public void CensoringAPieceWithASpaceBeforeItsLastLetterKeepsThatLetter()
+    {
+        // The plain piece "i w" plays from 2.0 to 2.5 s.
+        var scene = Load(2.02f, 2.15f);
+        scene.RunUntil(2.2f);
+        Assert.Equal("* w", Transcript(scene)[4]);
+    }
+
+    [Fact]
     public void TheNextTrackFollowsWhenATrackEnds()
     {
         var scene = Load();
