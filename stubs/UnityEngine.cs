@@ -199,8 +199,10 @@ namespace UnityEngine
         public Vector3 localEulerAngles
         {
             get => eulerAngles;
-            set => eulerAngles = new Vector3((value.x % 360 + 360) % 360, (value.y % 360 + 360) % 360, (value.z % 360 + 360) % 360);
+            set => eulerAngles = new Vector3(Wrap(value.x), Wrap(value.y), Wrap(value.z));
         }
+
+        private static float Wrap(float angle) => (angle % 360 + 360) % 360;
 
         public void SetParent(Transform parent)
         {

@@ -44,8 +44,8 @@ public class GameTests
 
         Assert.Equal("premier\nprezesa\ntelewizji", scene.Get<TextMeshProUGUI>("NoteText").text);
         Assert.False(scene["Note"].activeSelf);
-        Assert.Equal(new[] { "Rano", "premier", "spotkał", "prezesa", "i w", "telewizji", "znów", "premier", "mówił o reformie." }, Transcript(scene));
         var pieces = scene["Content"].GetComponentsInChildren<TextMeshProUGUI>(true);
+        Assert.Equal(new[] { "Rano", "premier", "spotkał", "prezesa", "i w", "telewizji", "znów", "premier", "mówił o reformie." }, pieces.Select(p => p.text));
         Assert.Equal(new[] { Color.white, colorWords ? Color.green : Color.white }, pieces.Take(2).Select(p => p.color));
         Assert.True(scene["RecLight"].activeSelf);
         Assert.True(scene.Get<AudioSource>("Voice").isPlaying);
