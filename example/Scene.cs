@@ -142,12 +142,13 @@ public class Scene
         foreach (var value in values.GetType().GetProperties())
         {
             var type = target.GetType();
-            while (type.GetField(value.Name, flags) == null)
+            FieldInfo field;
+            while ((field = type.GetField(value.Name, flags)) == null)
             {
                 type = type.BaseType;
             }
 
-            type.GetField(value.Name, flags).SetValue(target, value.GetValue(values));
+            field.SetValue(target, value.GetValue(values));
         }
     }
 
