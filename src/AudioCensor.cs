@@ -534,7 +534,8 @@ public class AudioCensor : MonoBehaviour
 
         textMeshes.Clear();
 
-        // In the transcription, '$' marks the start of a listed word and the next space ends it.
+        // In the transcription, '$' marks the start of a listed word and the next space, or the end
+        // of the transcription, ends it.
         // Text between words becomes plain pieces in textMeshes, in order. The word's own mesh is
         // stored on the word entry, green when colorWords is set.
         for (int i = 0; i < trackToCensor.words.Count; i++)
@@ -550,6 +551,10 @@ public class AudioCensor : MonoBehaviour
             }
 
             lastIndex = trackToCensor.transcription.IndexOf(' ', nextIndex);
+            if (lastIndex < 0)
+            {
+                lastIndex = trackToCensor.transcription.Length;
+            }
 
             if (lastIndex - nextIndex > 0)
             {
@@ -557,10 +562,10 @@ public class AudioCensor : MonoBehaviour
             }
         }
 
-        // Whatever follows the last marked word becomes the final plain piece, which
-        // SetPointerPosition uses for the tail of the clip.
+        // Whatever follows the last marked word becomes the final plain piece, empty when the
+        // transcription ends on a word, which SetPointerPosition uses for the tail of the clip.
         nextIndex = trackToCensor.transcription.Length;
-        if (nextIndex - lastIndex > 0)
+        if (nextIndex - lastIndex >= 0)
         {
             textMeshes.Add(AddTextToDisplay(trackToCensor.transcription.Substring(lastIndex, nextIndex - lastIndex).Trim(' '), Color.white));
         }

@@ -8,7 +8,7 @@ public class SoundTrack
     public AudioClip audioClip;
 
     /// <summary>
-    /// '$' marks the start of a listed word and the next space ends it.
+    /// '$' marks the start of a listed word and the next space, or the end of the text, ends it.
     /// </summary>
     public string transcription;
 

@@ -86,6 +86,16 @@ public class GameTests
     }
 
     [Fact]
+    public void StartingShowsATrackThatEndsOnAListedWord()
+    {
+        var track = Scene.ReadTracks("tracks.json")[0];
+        track.transcription = "Rano $premier";
+        var scene = Scene.Load(new List<SoundTrack> { track });
+        scene.Step();
+        Assert.Equal(new[] { "Rano", "premier", "" }, Transcript(scene));
+    }
+
+    [Fact]
     public void CensoringAPieceWithASpaceBeforeItsLastLetterKeepsThatLetter()
     {
         // The plain piece "i w" plays from 2.0 to 2.5 s.
