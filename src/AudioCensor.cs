@@ -84,7 +84,7 @@ public class AudioCensor : MonoBehaviour
 
     private const int INACTIVITY_SCORE_PER_SECOND = -300;
 
-    private int currentScore = INITIAL_SCORE;
+    private float currentScore = INITIAL_SCORE;
     private string currentWord = "none";
 
     [SerializeField] private Image leader;
@@ -202,7 +202,7 @@ public class AudioCensor : MonoBehaviour
                 currentScore = 0;
             }
 
-            scoreUI.text = currentScore.ToString();
+            scoreUI.text = ((int)currentScore).ToString();
         }
     }
 
@@ -280,7 +280,7 @@ public class AudioCensor : MonoBehaviour
         // screen fades in.
         StopCoroutine(rollTextCoroutine);
         endScreen.SetActive(true);
-        scoreText.text = currentScore.ToString();
+        scoreText.text = ((int)currentScore).ToString();
         StartCoroutine(FadeInEndScreen());
         // With the initial score of 2500 and a margin of 1000, 3500 or more shows the happy
         // leader, 1500 or less the angry one, and anything between the neutral one.
@@ -493,17 +493,17 @@ public class AudioCensor : MonoBehaviour
         {
             if (wordsToCensor[i] == currentWord)
             {
-                // The cast truncates toward zero on every frame. At 60 fps, 500 * 0.0167 gives 8
-                // points per frame, so the real rate depends on frame rate.
-                currentScore += (int)(Time.deltaTime * POSITIVE_ACTION_SCORE_PER_SECOND);
+                // The score keeps the fractions of a point, so the rate per second holds at any
+                // frame rate.
+                currentScore += Time.deltaTime * POSITIVE_ACTION_SCORE_PER_SECOND;
                 arrowUp.sprite = arrowUpOn;
                 return;
             }
         }
 
-        // Holding the key while no listed word is playing costs points. At 60 fps, -400 * 0.0167
-        // truncates to -6 per frame.
-        currentScore += (int)(Time.deltaTime * NEGATIVE_ACTION_SCORE_PER_SECOND);
+        // Holding the key while no listed word is playing costs points, about -6.7 per frame at
+        // 60 fps.
+        currentScore += Time.deltaTime * NEGATIVE_ACTION_SCORE_PER_SECOND;
         arrowDown.sprite = arrowDownOn;
     }
 
@@ -519,7 +519,7 @@ public class AudioCensor : MonoBehaviour
         {
             if (wordsToCensor[i] == currentWord)
             {
-                currentScore += (int)(Time.deltaTime * INACTIVITY_SCORE_PER_SECOND);
+                currentScore += Time.deltaTime * INACTIVITY_SCORE_PER_SECOND;
                 arrowUp.sprite = arrowUpOff;
                 arrowDown.sprite = arrowDownOn;
                 return;

@@ -96,6 +96,28 @@ public class GameTests
     }
 
     [Fact]
+    public void HoldingJumpScoresAtTheSameRatesAtAHighFrameRate()
+    {
+        // 500 frames a second; "premier" plays from 0.5 to 1.0 s.
+        var scene = Load();
+        scene.Step();
+        var voice = scene.Get<AudioSource>("Voice");
+        int ScoreAt(float seconds, bool hold)
+        {
+            Input.SetButton("Jump", hold);
+            while (voice.time < seconds)
+            {
+                Engine.Step(0.002f);
+            }
+
+            return Score(scene);
+        }
+
+        Assert.InRange(ScoreAt(0.3f, false) - ScoreAt(0.4f, true), 39, 41);
+        Assert.InRange(ScoreAt(0.6f, false) - ScoreAt(0.7f, false), 29, 31);
+    }
+
+    [Fact]
     public void CensoringAPieceWithASpaceBeforeItsLastLetterKeepsThatLetter()
     {
         // The plain piece "i w" plays from 2.0 to 2.5 s.
