@@ -598,12 +598,12 @@ public class AudioCensor : MonoBehaviour
             yield return null;
             // Alpha rises by 0.01 each frame, so the fade takes about 100 frames whatever the
             // frame rate. The credits start only after the image becomes opaque.
-            endScreenImage.color = new Color(endScreenImage.color.r, endScreenImage.color.g, endScreenImage.color.b, endScreenImage.color.a + (0.01f * 1f));
-            leader.color = new Color(leader.color.r, leader.color.g, leader.color.b, leader.color.a + (0.01f * 1f));
+            endScreenImage.color = new Color(endScreenImage.color.r, endScreenImage.color.g, endScreenImage.color.b, endScreenImage.color.a + 0.01f);
+            leader.color = new Color(leader.color.r, leader.color.g, leader.color.b, leader.color.a + 0.01f);
 
             foreach (var sh in endScreenTexts)
             {
-                sh.color = new Color(sh.color.r, sh.color.g, sh.color.b, sh.color.a + (0.01f * 1f));
+                sh.color = new Color(sh.color.r, sh.color.g, sh.color.b, sh.color.a + 0.01f);
             }
         }
         StartCreditsScrollCoroutine();
@@ -633,12 +633,12 @@ public class AudioCensor : MonoBehaviour
             yield return null;
             foreach (var im in gameOverScreenImages)
             {
-                im.color = new Color(im.color.r, im.color.g, im.color.b, im.color.a + (0.01f * 1f));
+                im.color = new Color(im.color.r, im.color.g, im.color.b, im.color.a + 0.01f);
             }
 
             foreach (var sh in gameOverScreenTexts)
             {
-                sh.color = new Color(sh.color.r, sh.color.g, sh.color.b, sh.color.a + (0.01f * 1f));
+                sh.color = new Color(sh.color.r, sh.color.g, sh.color.b, sh.color.a + 0.01f);
             }
         }
     }
