@@ -131,24 +131,24 @@ public class AudioCensor : MonoBehaviour
         // All end-screen graphics start fully transparent so that FadeInEndScreen can raise their
         // alpha from zero.
         endScreenImage.color = new Color(endScreenImage.color.r, endScreenImage.color.g, endScreenImage.color.b, 0f);
-        foreach (var sh in endScreenTexts)
+        foreach (var text in endScreenTexts)
         {
-            sh.color = new Color(sh.color.r, sh.color.g, sh.color.b, 0f);
+            text.color = new Color(text.color.r, text.color.g, text.color.b, 0f);
         }
 
         endScreen.SetActive(false);
 
         gameOverScreenTexts = gameOverScreen.GetComponentsInChildren<TextMeshProUGUI>(true);
-        foreach (var sh in gameOverScreenTexts)
+        foreach (var text in gameOverScreenTexts)
         {
-            sh.color = new Color(sh.color.r, sh.color.g, sh.color.b, 0f);
+            text.color = new Color(text.color.r, text.color.g, text.color.b, 0f);
         }
 
         gameOverScreenImages = gameOverScreen.GetComponentsInChildren<Image>(true);
 
-        foreach (var im in gameOverScreenImages)
+        foreach (var image in gameOverScreenImages)
         {
-            im.color = new Color(im.color.r, im.color.g, im.color.b, 0f);
+            image.color = new Color(image.color.r, image.color.g, image.color.b, 0f);
         }
 
         gameOverScreen.SetActive(false);
@@ -573,10 +573,10 @@ public class AudioCensor : MonoBehaviour
 
     private TextMeshProUGUI AddTextToDisplay(string text, Color color)
     {
-        TextMeshProUGUI r = Instantiate(displayTextPrefab, displayTextContentTransform).GetComponent<TextMeshProUGUI>();
-        r.text = text;
-        r.color = color;
-        return r;
+        TextMeshProUGUI textMesh = Instantiate(displayTextPrefab, displayTextContentTransform).GetComponent<TextMeshProUGUI>();
+        textMesh.text = text;
+        textMesh.color = color;
+        return textMesh;
     }
 
     public IEnumerator RollText()
@@ -601,9 +601,9 @@ public class AudioCensor : MonoBehaviour
             endScreenImage.color = new Color(endScreenImage.color.r, endScreenImage.color.g, endScreenImage.color.b, endScreenImage.color.a + 0.01f);
             leader.color = new Color(leader.color.r, leader.color.g, leader.color.b, leader.color.a + 0.01f);
 
-            foreach (var sh in endScreenTexts)
+            foreach (var text in endScreenTexts)
             {
-                sh.color = new Color(sh.color.r, sh.color.g, sh.color.b, sh.color.a + 0.01f);
+                text.color = new Color(text.color.r, text.color.g, text.color.b, text.color.a + 0.01f);
             }
         }
         StartCreditsScrollCoroutine();
@@ -631,14 +631,14 @@ public class AudioCensor : MonoBehaviour
         while (gameOverScreenImages[0].color.a < 1)
         {
             yield return null;
-            foreach (var im in gameOverScreenImages)
+            foreach (var image in gameOverScreenImages)
             {
-                im.color = new Color(im.color.r, im.color.g, im.color.b, im.color.a + 0.01f);
+                image.color = new Color(image.color.r, image.color.g, image.color.b, image.color.a + 0.01f);
             }
 
-            foreach (var sh in gameOverScreenTexts)
+            foreach (var text in gameOverScreenTexts)
             {
-                sh.color = new Color(sh.color.r, sh.color.g, sh.color.b, sh.color.a + 0.01f);
+                text.color = new Color(text.color.r, text.color.g, text.color.b, text.color.a + 0.01f);
             }
         }
     }
